@@ -41,7 +41,7 @@ public class ControlCenterTests
         Program.Alarms.Add(past);
         Program.Alarms.Add(due);
         Program.Alarms.Start();
-        Assert.True(SpinWait.SpinUntil(() => due.Playing, 5000));
+        Assert.True(SpinWait.SpinUntil(() => keys.Length > 72, 5000) && due.Playing);
         Program.Alarms.Remove(due.Key);
         Assert.False(due.Playing);
         Assert.Null(Program.Alarms.GetByKey(due.Key));
