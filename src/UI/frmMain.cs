@@ -14,7 +14,7 @@ namespace DrameLia.Multimedia.SoftAlarm.V1.ControlCenter.UI
         internal ListView lvSched = new ListView { Dock = DockStyle.Fill };
         internal ListView lvControl = new ListView { Dock = DockStyle.Fill, HideSelection = false };
         internal Label lbAlarmCount = new Label { Dock = DockStyle.Bottom };
-        internal TextBox txtTitle = new TextBox(), txtMessageTitle = new TextBox(), txtMessageContent = new TextBox(), txtSoundFile = new TextBox();
+        private TextBox txtTitle = new TextBox(), txtMessageTitle = new TextBox(), txtMessageContent = new TextBox(), txtSoundFile = new TextBox();
         private DateTimePicker dtpTime = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "yyyy-MM-dd HH:mm:ss" };
         private ComboBox cbStyle = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DataSource = Enum.GetValues(typeof(AlarmStyles)) };
         private Timer tmrSync = new Timer { Enabled = true };
