@@ -144,7 +144,7 @@ namespace DrameLia.Multimedia.SoftAlarm.V1.ControlCenter
                                     while (mainui.showControl)
                                         Thread.Sleep(10);
 
-                                    mainui.ControlSelected = (ScheduledAlarm)alarm;
+                                    mainui.ControlSelected = alarm;
                                 }
                                 else
                                     MessageBox.Show("An alarm has begun. Please save or cancel your settings and change to the control view (F6)", "Alarm Started", MessageBoxButtons.OK, MessageBoxIcon.Information);
