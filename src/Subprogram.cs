@@ -176,7 +176,6 @@ namespace DrameLia.Multimedia.SoftAlarm.V1.ControlCenter
             // is skipped.
             if (mainui.lvSched.Items.ContainsKey(e.Key))
             {
-                ListViewItem lvi = mainui.lvSched.Items[e.Key];
                 mainui.lvSched.Items.RemoveByKey(e.Key);
             }
 
@@ -200,7 +199,6 @@ namespace DrameLia.Multimedia.SoftAlarm.V1.ControlCenter
                 lvi.Text = alarm.Title;
                 lvi.Name = alarm.Key;
                 mainui.lvSched.Items.Add(lvi);
-                lvi = null;
             }
 
             if (mainui.lvSched.Items.Count == 1)
